@@ -80,6 +80,17 @@ namespace SolteTra.LogicUnit
 
         private static Input[] input = new Input[1];
 
+        /// <summary>
+        /// Moves the pointer by (dx, dy) with SendInput (MOUSEEVENTF_MOVE, relative).
+        /// </summary>
+        private static void MoveMouse(double dx, double dy)
+        {
+            input[0].mi.dx = (int)dx;
+            input[0].mi.dy = (int)dy;
+            input[0].mi.dwFlags = 0x0001;
+            APIImport.SendInput(1, input, System.Runtime.InteropServices.Marshal.SizeOf(typeof(Input)));
+        }
+
         public static bool isVirtualRun = false;
 
         public static ReadCmdData mReadCmdData;
@@ -99,6 +110,7 @@ namespace SolteTra.LogicUnit
             {
                 t1 = new System.Threading.Thread(new System.Threading.ThreadStart(threadInvoke));
                 t1.IsBackground = true;
+                cbMouse = MoveMouse;
 
                 t2 = new System.Threading.Thread(new System.Threading.ThreadStart(ListenInfo));
                 t2.IsBackground = true;

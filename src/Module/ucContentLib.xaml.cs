@@ -73,6 +73,26 @@ namespace SolteTra.Module
                     image24.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[6].thumbUrl));
                 }
 
+                if (mivetorSocket.GameInfoList.Count >= 8 && !string.IsNullOrEmpty(mivetorSocket.GameInfoList[7].thumbUrl))
+                {
+                    image31.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[7].thumbUrl));
+                }
+
+                if (mivetorSocket.GameInfoList.Count >= 9 && !string.IsNullOrEmpty(mivetorSocket.GameInfoList[8].thumbUrl))
+                {
+                    image32.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[8].thumbUrl));
+                }
+
+                if (mivetorSocket.GameInfoList.Count >= 10 && !string.IsNullOrEmpty(mivetorSocket.GameInfoList[9].thumbUrl))
+                {
+                    image33.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[9].thumbUrl));
+                }
+
+                if (mivetorSocket.GameInfoList.Count >= 11 && !string.IsNullOrEmpty(mivetorSocket.GameInfoList[10].thumbUrl))
+                {
+                    image34.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[10].thumbUrl));
+                }
+
             }), null);
         }
                 

@@ -1,4 +1,5 @@
 using SolteTra.LogicUnit;
+using SolteTra.Utility.helper;
 using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
