@@ -10,6 +10,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/socket.h>
+#include <unistd.h>
 
 static void print(const char *line)
 {
@@ -42,6 +43,8 @@ int main(void)
         if (n < 0)
             return 1;
         message[n] = 0;
+        if (!strcmp(message, "3:0"))
+            close(s); /* the port is free once "3:0" is printed */
         print(message);
         if (!strcmp(message, "3:0"))
             return 0;

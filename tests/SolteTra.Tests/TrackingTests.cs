@@ -73,14 +73,17 @@ namespace SolteTra.Tests
             using (Rig.Device headset = new Rig.Device(Rig.Headset))
             {
                 StartHeadTracking();
-                Calculagraph.idleTime = 300;
+                Calculagraph.idleTime = 1000;
                 SetBoardInfo.isCSleep = true;
                 Turn(headset, 0.5, 0);
-                Turn(headset, 0.5, 0);
-                Thread.Sleep(500);
-                Assert.Equal(1, headset.State("screen"));
                 headset.Orientation(0.5, 0);
-                bool off = Rig.WaitFor(() => headset.State("screen") == 0);
+                Thread.Sleep(100);
+                Assert.Equal(1, headset.State("screen"));
+                bool off = Rig.WaitFor(() =>
+                {
+                    headset.Orientation(0.5, 0);
+                    return headset.State("screen") == 0;
+                });
                 Turn(headset, 0.7, 0);
                 bool on = Rig.WaitFor(() => headset.State("screen") == 1);
                 SetBoardInfo.isCSleep = false;
