@@ -18,8 +18,9 @@ namespace SolteTra
 
         public MainWindow()
         {
-            InitializeComponent();
+            // t1 and t3 exist before ucDeviceControl's handlers can run.
             SetBoardInfo.connectToDevice1();
+            InitializeComponent();
             ucDeviceControl.swapImage = setBackImage;
             ucUserLogin.showN = showNickName;
             setBackImage();

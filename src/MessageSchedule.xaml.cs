@@ -37,10 +37,12 @@ namespace SolteTra
             string file = dialog.FileName;
             Thread t = new Thread(() =>
             {
+                bool done = false;
                 string message;
                 try
                 {
-                    message = SetBoardInfo.writeDFUData(file) ? "升级完成" : "格式化失败";
+                    done = SetBoardInfo.writeDFUData(file);
+                    message = done ? "升级完成" : "格式化失败";
                 }
                 catch (Exception ex)
                 {
@@ -49,7 +51,7 @@ namespace SolteTra
                 SetBoardInfo.casqueIntPtr = IntPtr.Zero;
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (message == "升级完成")
+                    if (done)
                         pbSchedule.Value = 1;
                     txtMessage.Text = message;
                 }));

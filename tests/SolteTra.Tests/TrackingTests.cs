@@ -26,11 +26,11 @@ namespace SolteTra.Tests
         }
 
         /// <summary>
-        /// Sends an orientation and waits until t1 or t3 has taken it.
+        /// Sends a headset orientation and waits until t1 has taken it.
         /// </summary>
-        static void Turn(Rig.Device device, double yaw, double pitch, byte buttons = 0)
+        static void Turn(Rig.Device device, double yaw, double pitch)
         {
-            device.Orientation(yaw, pitch, buttons);
+            device.Orientation(yaw, pitch);
             Assert.True(Rig.WaitFor(() => Math.Abs(SetBoardInfo.eular.yaw - yaw) < 1e-4 && Math.Abs(SetBoardInfo.eular.pitch - pitch) < 1e-4));
         }
 
