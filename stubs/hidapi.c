@@ -163,24 +163,22 @@ int hid_read_timeout(void *handle, unsigned char *data, int length, int millisec
         until.tv_nsec -= 1000000000L;
     }
 
-    int n = -1;
+    int n = 0;
     pthread_mutex_lock(&lock);
     struct handle *h;
     while ((h = valid(handle)) && h->count == 0) {
         if (milliseconds < 0)
             pthread_cond_wait(&arrived, &lock);
-        else if (pthread_cond_timedwait(&arrived, &lock, &until)) {
-            n = 0;
+        else if (pthread_cond_timedwait(&arrived, &lock, &until))
             break;
-        }
     }
-    if ((h = valid(handle)) && h->count > 0) {
+    if (!(h = valid(handle))) {
+        n = -1;
+    } else if (h->count > 0) {
         n = length < REPORT ? length : REPORT;
         memcpy(data, h->queue[h->head], n);
         h->head = (h->head + 1) % QUEUE;
         h->count--;
-    } else if (!h) {
-        n = -1;
     }
     pthread_mutex_unlock(&lock);
     return n;
