@@ -37,6 +37,7 @@ namespace SolteTra.Module
             // This raises chkCStart_Checked before the control is loaded. Its IsLoaded guard stops
             // that from rewriting the registry at startup.
             chkCStart.IsChecked = bool.Parse(SetConfig.GetConfig("isStart", 1));
+            chkCSleep.IsChecked = bool.Parse(SetConfig.GetConfig("isSleep", 1));
             this.p = Process.GetCurrentProcess();
             if (SetBoardInfo.isVirtualRun)
             {
