@@ -405,7 +405,12 @@ namespace SolteTra.LogicUnit
                     handIntPtr[0] = APIImport.hidOpen(0x2D28, 0x9920, null);
                 }
                 // A Thread object starts only once. After HandIMU returns (no handle or a failed
-                // read), t3 is stopped and neither branch here runs it again.
+                // read), t3 is stopped, so a new unstarted t3 takes its place.
+                if ((t3.ThreadState & ThreadState.Stopped) != 0)
+                {
+                    t3 = new System.Threading.Thread(new System.Threading.ThreadStart(HandIMU));
+                    t3.IsBackground = true;
+                }
                 if (t3.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
                 {
                     t3.Start();

@@ -118,6 +118,10 @@ namespace SolteTra.Tests
         [Fact]
         public void HandButtonsPostKeysAndClickAndTurnMovesPointer()
         {
+            // With no hand controller the read thread ends at once; a later start still runs.
+            Rig.Start();
+            SetBoardInfo.SetHandImu(true);
+            Assert.True(Rig.WaitFor(() => !SetBoardInfo.t3.IsAlive));
             using (Rig.Device hand = new Rig.Device(Rig.Hand, "HC-0001", "H1.0.2"))
             {
                 SetBoardInfo.mouseSensitive = 500;
