@@ -136,10 +136,10 @@ namespace SolteTra.Module
         private void chkCmouse_Checked(object sender, RoutedEventArgs e)
         {
             SetBoardInfo.isCMouse =(bool) chkCmouse.IsChecked;
-            // Head and hand control of the mouse are exclusive; choosing one clears the other.
-            chkHandCmouse.IsChecked = false;
             if (SetBoardInfo.isCMouse)
             {
+                // Head and hand control of the mouse are exclusive; choosing one clears the other.
+                chkHandCmouse.IsChecked = false;
                 SetBoardInfo.casqueIntPtr=APIImport.hidOpen(11560, 34848);
                 if (SetBoardInfo.casqueIntPtr == IntPtr.Zero)
                 {
@@ -221,13 +221,13 @@ namespace SolteTra.Module
 
         private void chkHandCmouse_Checked(object sender, RoutedEventArgs e)
         {
-            // The head-mouse box is cleared even when this box is only being unchecked.
-            chkCmouse.IsChecked = false;
             if (chkHandCmouse.IsChecked == false)
             {
                 SetBoardInfo.SetHandImu(false);
                 return;
             }
+            // The head-mouse box is cleared only when this box is being checked.
+            chkCmouse.IsChecked = false;
 
             // The handle is only used to check that the device is present; it is not kept.
             if (APIImport.hidOpen(11560, 39200) == IntPtr.Zero)
