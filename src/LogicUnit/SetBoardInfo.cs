@@ -239,6 +239,7 @@ namespace SolteTra.LogicUnit
 
             string APP_PSN = GetPSN();
 
+            HDMInfo.Clear();
             HDMInfo.Add(APP_PSN);
 
             #region 隐藏硬件ID
@@ -1027,7 +1028,8 @@ namespace SolteTra.LogicUnit
 
         /// <summary>
         /// Sends the firmware file in three stages: start (0x8c with data[0] 1), format (data[0]
-        /// 0), then one text line per report as 0xa1. Returns false only if formatting reports 3.
+        /// 0), then one text line per report as 0xa1. Returns false if formatting reports 3 or the
+        /// device is lost (a read fails).
         /// imuUp gets 0.6 after formatting and 0.8 once the lines are sent.
         /// </summary>
         public static bool writeDFUData(string filePath) {
@@ -1049,11 +1051,14 @@ namespace SolteTra.LogicUnit
             mReadCmdData.getDataCmdID = 0;
             ret = readProcess(ref mReadCmdData);
             // Repeats start until a reply has a non-zero data[0]; 2 also ends it. This wait has no
-            // retry count.
+            // retry count; only a lost device ends it with false.
             while (ret < 1 || mReadCmdData.data[0] == 0) {
                 writeProcess(wcmd);
                 Thread.Sleep(1);
                 ret = readProcess(ref mReadCmdData);
+                if (ret < 0) {
+                    return false;
+                }
                 if (mReadCmdData.data[0] == 2) {
                     break;
                 }
@@ -1064,11 +1069,14 @@ namespace SolteTra.LogicUnit
             ret = readProcess(ref mReadCmdData);
 
             // 4 means formatting finished and 3 means it failed; any other value resends and keeps
-            // waiting.
+            // waiting, unless the device is lost.
             while (true) {//wait format over
                 writeProcess(wcmd);
                 Thread.Sleep(1);
                 ret = readProcess(ref mReadCmdData);
+                if (ret < 0) {
+                    return false;
+                }
                 if (mReadCmdData.data[0] != 4) {
                     if (mReadCmdData.data[0] != 3) {
                         continue;
@@ -1145,6 +1153,10 @@ namespace SolteTra.LogicUnit
                     writeProcess(wcmd);
                     Thread.Sleep(1);
                     ret = readProcess(ref mReadCmdData);
+                }
+                if (ret < 0) {
+                    sr.Close();
+                    return false;
                 }
             }
             imuUp(0.8f);
