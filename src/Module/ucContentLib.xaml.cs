@@ -35,6 +35,7 @@ namespace SolteTra.Module
             isGamePicShow = true;
             Dispatcher.Invoke((Action)(() =>
             {
+                img1 = 1; img2 = 2; img3 = 3;
                 if (mivetorSocket.GameInfoList.Count >= 1 && !string.IsNullOrEmpty(mivetorSocket.GameInfoList[0].thumbUrl))
                 {
                     image2.Source = new BitmapImage(new Uri(mivetorSocket.GameInfoList[0].thumbUrl));
@@ -98,6 +99,7 @@ namespace SolteTra.Module
                 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            mivetorSocket.sp -= new mivetorSocket.showPic(PicLoad);
             mivetorSocket.sp += new mivetorSocket.showPic(PicLoad);
         }
 

@@ -98,6 +98,7 @@ namespace SolteTra.Module
             SetBoardInfo.isCSleep = bool.Parse(SetConfig.GetConfig("isSleep", 1));
             SetBoardInfo.isCStart = bool.Parse(SetConfig.GetConfig("isStart", 1));
             meGIF.Source = new Uri(AppDomain.CurrentDomain.BaseDirectory + "Images\\wait.gif");
+            mivetorSocket.sg -= new mivetorSocket.showGif(this.visibleGif);
             mivetorSocket.sg += new mivetorSocket.showGif(this.visibleGif);
         }
 

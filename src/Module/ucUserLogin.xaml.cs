@@ -82,7 +82,7 @@ namespace SolteTra.Module
 				if (string.IsNullOrWhiteSpace(this.userName.Text) || string.IsNullOrWhiteSpace(this.userPWD.Password)) return;
 				MD5 md5 = new MD5CryptoServiceProvider();
 				string md5PWD = BitConverter.ToString(md5.ComputeHash(Encoding.Default.GetBytes(this.userPWD.Password))).Replace("-", "");
-				string url = string.Format("http://open.market.vrportal.example/api/v1/user/login/{0}/{1}", this.userName.Text.Trim(), md5PWD.ToLower());
+				string url = string.Format("http://open.market.vrportal.example/api/v1/user/login/{0}/{1}", Uri.EscapeDataString(this.userName.Text.Trim()), md5PWD.ToLower());
 				WebClient wc = new WebClientto(3000);
 				wc.Headers.Add("client_id", "YOUR_CLIENT_ID");
 				byte[] retData = wc.DownloadData(url);
