@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SolteTra.Tests
@@ -25,6 +26,7 @@ namespace SolteTra.Tests
             Assert.Null(SetBoardInfo.GetHMDInfo());
             using (new Rig.Device(Rig.Headset, "AB-1234-C", "HMD-1.0.7"))
             {
+                Assert.Equal(new[] { "1234", "HMD-1.0.7" }, SetBoardInfo.GetHMDInfo());
                 Assert.Equal(new[] { "1234", "HMD-1.0.7" }, SetBoardInfo.GetHMDInfo());
                 Assert.Equal(IntPtr.Zero, SetBoardInfo.casqueIntPtr);
             }
@@ -100,6 +102,11 @@ namespace SolteTra.Tests
                 Assert.False(SetBoardInfo.writeDFUData(file));
                 Assert.Empty(progress);
             }
+
+            // A headset lost during the upgrade ends it with false instead of a wait without end.
+            Task<bool> lost = Task.Run(() => SetBoardInfo.writeDFUData(file));
+            Assert.True(lost.Wait(5000));
+            Assert.False(lost.Result);
         }
 
         [Fact]
