@@ -104,7 +104,7 @@ namespace SolteTra.LogicUnit
         public static bool connectToDevice1()
         {
             // Only the UDP listener starts here. t1 (headset reads) and t3 (hand reads) are
-            // created unstarted. SetHandImu starts t3 on demand, and WaitThead only suspends or
+            // created unstarted. SetHandImu starts t3 on demand, and WaitThread only suspends or
             // resumes t1.
             try
             {
@@ -192,7 +192,7 @@ namespace SolteTra.LogicUnit
         /// 线程开始
         /// </summary>
         /// <param name="isGet">40:睡眠  41:启动</param>
-        public static void WaitThead(int isGet)
+        public static void WaitThread(int isGet)
         {
             // ThreadState is compared for equality, so nothing happens when extra flags are set,
             // for example while t1 sleeps and WaitSleepJoin is added.
@@ -212,7 +212,7 @@ namespace SolteTra.LogicUnit
         /// <summary>
         /// 获取头盔硬件信息
         /// </summary>
-        public static List<string> HDMInfo = new List<string>();
+        public static List<string> HMDInfo = new List<string>();
         /// <summary>
         /// Opens the headset, reads its serial (GetPSN) and firmware version (GetHardwareSN), then
         /// sends 0x89 with 1 and drops the handle. Returns null when the headset is absent.
@@ -239,20 +239,20 @@ namespace SolteTra.LogicUnit
 
             string APP_PSN = GetPSN();
 
-            HDMInfo.Clear();
-            HDMInfo.Add(APP_PSN);
+            HMDInfo.Clear();
+            HMDInfo.Add(APP_PSN);
 
             #region 隐藏硬件ID
             GetHardwareSN();
 
             //读取固件版本
-            HDMInfo.Add(devInfo.APP_Version);
+            HMDInfo.Add(devInfo.APP_Version);
             #endregion
             //关闭连接
             SetStatusFunc.setHMDState(casqueIntPtr, 0x89, 1);
             casqueIntPtr = IntPtr.Zero;
 
-            return HDMInfo;
+            return HMDInfo;
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace SolteTra.LogicUnit
 
         /// <summary>
         /// true opens the first hand controller into slot 0 and starts or resumes t3; false
-        /// suspends t3 and zeroes both slots. The state checks are exact matches, as in WaitThead.
+        /// suspends t3 and zeroes both slots. The state checks are exact matches, as in WaitThread.
         /// </summary>
         public static void SetHandImu(bool isHandRun)
         {

@@ -31,10 +31,10 @@ namespace SolteTra.LogicUnit
             catch { }
         }
         /// <summary>
-        /// falg picks the default for a missing or empty value: 1 gives "false", 2 gives "0", and
+        /// flag picks the default for a missing or empty value: 1 gives "false", 2 gives "0", and
         /// any other value an empty string.
         /// </summary>
-        public static string GetConfig(string key,int falg)       //GetConfig("appVer", 2)
+        public static string GetConfig(string key,int flag)       //GetConfig("appVer", 2)
         {
             strValue = string.Empty;
             try
@@ -50,9 +50,9 @@ namespace SolteTra.LogicUnit
             catch {  }
             if (strValue == string.Empty )
             {
-                if (falg == 1)
+                if (flag == 1)
                     return "false";
-                else if (falg == 2)
+                else if (flag == 2)
                     return "0";
             }
             return strValue;

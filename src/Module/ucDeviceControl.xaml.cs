@@ -371,7 +371,7 @@ namespace SolteTra.Module
 
         private void btnReplace_Click(object sender, RoutedEventArgs e)
         {
-            CommonFun.SteamRelace();
+            CommonFun.SteamReplace();
         }
 
         private void btnStartCourse_Click(object sender, RoutedEventArgs e)

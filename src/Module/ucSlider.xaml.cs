@@ -27,7 +27,7 @@ namespace SolteTra.Module
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void btnSubtact_Click(object sender, RoutedEventArgs e)
+        private void btnSubtract_Click(object sender, RoutedEventArgs e)
         {
             sliderControl.Value -= 1;
             txtNumber.Text = sliderControl.Value.ToString();

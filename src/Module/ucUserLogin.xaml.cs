@@ -18,7 +18,7 @@ namespace SolteTra.Module
 	/// </summary>
 	public partial class ucUserLogin : UserControl
 	{
-		public delegate void showNickName(string nikeName);
+		public delegate void showNickName(string nickName);
 		public static showNickName showN;
 
 		public ucUserLogin()
@@ -86,13 +86,13 @@ namespace SolteTra.Module
 				WebClient wc = new WebClientto(3000);
 				wc.Headers.Add("client_id", "YOUR_CLIENT_ID");
 				byte[] retData = wc.DownloadData(url);
-				string loginRuselt = Encoding.UTF8.GetString(retData);
-				string strUID = loginRuselt.Split(new char[] { ',' })[1];
+				string loginResult = Encoding.UTF8.GetString(retData);
+				string strUID = loginResult.Split(new char[] { ',' })[1];
 				strUID = strUID.Split(new char[] { ':' })[1];
 				strUID = strUID.Remove(0, 1);
 				strUID = strUID.Remove(strUID.Length - 1);
 
-				string success = loginRuselt.Split(new char[] { ',' })[0];
+				string success = loginResult.Split(new char[] { ',' })[0];
 				if (success.Split(new char[] { ':' })[1] == "0")//信息错误
 				{
 					MivetorMessageBox.Show("信息提示", strUID);

@@ -21,7 +21,7 @@ namespace SolteTra.Tests
         }
 
         [Fact]
-        public void KeyWithoutValueGivesDefaultByFalg()
+        public void KeyWithoutValueGivesDefaultByFlag()
         {
             Rig.Start();
             Assert.Equal("false", SetConfig.GetConfig("noSuchKey", 1));

@@ -20,7 +20,7 @@ namespace SolteTra.Tests
         {
             if (SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
                 SetBoardInfo.t1.Start();
-            SetBoardInfo.WaitThead(41);
+            SetBoardInfo.WaitThread(41);
             Thread.Sleep(100);
             SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
         }
@@ -61,7 +61,7 @@ namespace SolteTra.Tests
                 Turn(headset, 0.35, 0.1);
                 int[] moved = Moved(Rig.Record());
                 SetBoardInfo.isCMouse = false;
-                SetBoardInfo.WaitThead(40);
+                SetBoardInfo.WaitThread(40);
                 Assert.InRange(moved[0], 49, 50);
                 Assert.InRange(moved[1], 49, 50);
             }
@@ -87,31 +87,31 @@ namespace SolteTra.Tests
                 Turn(headset, 0.7, 0);
                 bool on = Rig.WaitFor(() => headset.State("screen") == 1);
                 SetBoardInfo.isCSleep = false;
-                SetBoardInfo.WaitThead(40);
+                SetBoardInfo.WaitThread(40);
                 Assert.True(off);
                 Assert.True(on);
             }
         }
 
         [Fact]
-        public void WaitTheadSuspendsAndResumesHeadsetThread()
+        public void WaitThreadSuspendsAndResumesHeadsetThread()
         {
             using (Rig.Device headset = new Rig.Device(Rig.Headset))
             {
                 StartHeadTracking();
                 Turn(headset, 0.1, 0);
-                SetBoardInfo.WaitThead(40);
+                SetBoardInfo.WaitThread(40);
                 Assert.Equal(IntPtr.Zero, SetBoardInfo.casqueIntPtr);
                 // t1 is in a read; it stops at the next report, which a headset sends all the time.
                 headset.Orientation(0.2, 0);
                 Assert.True(Rig.WaitFor(() => SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Suspended)));
                 Assert.Equal(0.1, SetBoardInfo.eular.yaw, 4);
 
-                SetBoardInfo.WaitThead(41);
+                SetBoardInfo.WaitThread(41);
                 Assert.True(Rig.WaitFor(() => SetBoardInfo.eular.yaw > 0.15 && SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.WaitSleepJoin)));
                 SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
                 Turn(headset, 0.3, 0);
-                SetBoardInfo.WaitThead(40);
+                SetBoardInfo.WaitThread(40);
             }
         }
 

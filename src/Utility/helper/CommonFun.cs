@@ -26,7 +26,7 @@ namespace SolteTra.Utility.helper
         /// <summary>
         /// Steam替换: copies the application's Steam folder over the Steam installation.
         /// </summary>
-        public static void SteamRelace()
+        public static void SteamReplace()
         {
             try
             {
