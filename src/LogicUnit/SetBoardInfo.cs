@@ -165,7 +165,7 @@ namespace SolteTra.LogicUnit
         }
 
         /// <summary>
-        /// Answers a "4:2" datagram on loopback UDP port 4162 with mivetorSocket.isRead and
+        /// Answers a "4:2" datagram on loopback UDP port 4162 with mivetorSocket.screenShape and
         /// ignores any other payload. The loop never exits, so t2 is a background thread that does
         /// not keep the process alive.
         /// </summary>
@@ -183,7 +183,7 @@ namespace SolteTra.LogicUnit
                 string str = Encoding.Default.GetString(buffer, 0, get);
                 if (str == "4:2")
                 {
-                    mivetorSocket.Send(mivetorSocket.isRead);
+                    mivetorSocket.Send(mivetorSocket.screenShape);
                 }
             }
         }
@@ -191,17 +191,17 @@ namespace SolteTra.LogicUnit
         /// <summary>
         /// 线程开始
         /// </summary>
-        /// <param name="isGet">40:睡眠  41:启动</param>
-        public static void WaitThread(int isGet)
+        /// <param name="command">40:睡眠  41:启动</param>
+        public static void WaitThread(int command)
         {
             // ThreadState is compared for equality, so nothing happens when extra flags are set,
             // for example while t1 sleeps and WaitSleepJoin is added.
-            if (isGet == 41 && t1.ThreadState == (ThreadState.Background | ThreadState.Suspended))
+            if (command == 41 && t1.ThreadState == (ThreadState.Background | ThreadState.Suspended))
             {
                 t1.Resume();
                 return;
             }
-            if (isGet == 40 && t1.ThreadState == ThreadState.Background)
+            if (command == 40 && t1.ThreadState == ThreadState.Background)
             {
                 t1.Suspend();
                 casqueIntPtr = IntPtr.Zero;

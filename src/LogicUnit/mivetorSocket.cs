@@ -30,7 +30,7 @@ namespace SolteTra.LogicUnit
         /// <summary>
         /// 屏幕形状, the reply to the renderer's "4:2": "1:1" plane, "1:2" curved.
         /// </summary>
-        public static string isRead = "1:1";
+        public static string screenShape = "1:1";
 
         public static List<GameInfo> GameInfoList = new List<GameInfo>();
 
@@ -40,7 +40,7 @@ namespace SolteTra.LogicUnit
         public static void Send(string msg)
         {
             if (msg.StartsWith("1:"))
-                isRead = msg;
+                screenShape = msg;
             byte[] data = Encoding.Default.GetBytes(msg);
             using (UdpClient client = new UdpClient())
             {

@@ -82,7 +82,7 @@ namespace SolteTra.Tests
             }
             Assert.True(SetBoardInfo.isVirtualRun);
             SetBoardInfo.isVirtualRun = false;
-            bool answered = Rig.WaitFor(() => File.Exists(log) && File.ReadAllText(log) == mivetorSocket.isRead + "\n");
+            bool answered = Rig.WaitFor(() => File.Exists(log) && File.ReadAllText(log) == mivetorSocket.screenShape + "\n");
             mivetorSocket.Send("3:0");
             Assert.True(answered);
             Assert.True(Rig.WaitFor(() => File.ReadAllText(log).EndsWith("3:0\n")));
