@@ -6,7 +6,7 @@ using System.Windows;
 namespace SolteTra
 {
     /// <summary>
-    /// 头盔校准: shows the calibration values that t1 reads from the headset.
+    /// 头盔校准: shows the calibration values that headsetThread reads from the headset.
     /// </summary>
     public partial class DialogCaliration : Window
     {
@@ -24,15 +24,15 @@ namespace SolteTra
                 Close();
                 return;
             }
-            if (SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
+            if (SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
             {
-                SetBoardInfo.t1.Start();
+                SetBoardInfo.headsetThread.Start();
             }
-            if (SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Suspended))
+            if (SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.Suspended))
             {
-                SetBoardInfo.t1.Resume();
+                SetBoardInfo.headsetThread.Resume();
             }
-            // t1 calls this off the UI thread.
+            // headsetThread calls this off the UI thread.
             SetBoardInfo.cbCalibration = () => Dispatcher.BeginInvoke(new Action(() =>
             {
                 txtAccuracy.Text = "精度: " + SetBoardInfo.calibration.Accuracy_State;

@@ -18,7 +18,7 @@ namespace SolteTra
 
         public MainWindow()
         {
-            // t1 and t3 exist before ucDeviceControl's handlers can run.
+            // headsetThread and handThread exist before ucDeviceControl's handlers can run.
             SetBoardInfo.connectToDevice1();
             InitializeComponent();
             ucDeviceControl.swapImage = setBackImage;

@@ -69,9 +69,9 @@ namespace SolteTra.LogicUnit
         //socket
         private static mivetorSocket listSocket;
         //线程
-        public static System.Threading.Thread t1;
-        public static System.Threading.Thread t2;
-        public static System.Threading.Thread t3;
+        public static System.Threading.Thread headsetThread;
+        public static System.Threading.Thread listenThread;
+        public static System.Threading.Thread handThread;
 
         /// <summary>
         /// 阈值
@@ -103,21 +103,21 @@ namespace SolteTra.LogicUnit
         /// </summary>
         public static bool connectToDevice1()
         {
-            // Only the UDP listener starts here. t1 (headset reads) and t3 (hand reads) are
-            // created unstarted. SetHandImu starts t3 on demand, and WaitThread only suspends or
-            // resumes t1.
+            // Only the UDP listener starts here. headsetThread and handThread are created unstarted.
+            // SetHandImu starts handThread on demand, and WaitThread only suspends or resumes
+            // headsetThread.
             try
             {
-                t1 = new System.Threading.Thread(new System.Threading.ThreadStart(threadInvoke));
-                t1.IsBackground = true;
+                headsetThread = new System.Threading.Thread(new System.Threading.ThreadStart(threadInvoke));
+                headsetThread.IsBackground = true;
                 cbMouse = MoveMouse;
 
-                t2 = new System.Threading.Thread(new System.Threading.ThreadStart(ListenInfo));
-                t2.IsBackground = true;
-                t2.Start();
+                listenThread = new System.Threading.Thread(new System.Threading.ThreadStart(ListenInfo));
+                listenThread.IsBackground = true;
+                listenThread.Start();
 
-                t3 = new System.Threading.Thread(new System.Threading.ThreadStart(HandIMU));
-                t3.IsBackground = true;
+                handThread = new System.Threading.Thread(new System.Threading.ThreadStart(HandIMU));
+                handThread.IsBackground = true;
                 return true;
             }
             catch
@@ -166,8 +166,8 @@ namespace SolteTra.LogicUnit
 
         /// <summary>
         /// Answers a "4:2" datagram on loopback UDP port 4162 with mivetorSocket.screenShape and
-        /// ignores any other payload. The loop never exits, so t2 is a background thread that does
-        /// not keep the process alive.
+        /// ignores any other payload. The loop never exits, so listenThread is a background thread
+        /// that does not keep the process alive.
         /// </summary>
         public static void ListenInfo()
         {
@@ -195,15 +195,15 @@ namespace SolteTra.LogicUnit
         public static void WaitThread(int command)
         {
             // ThreadState is compared for equality, so nothing happens when extra flags are set,
-            // for example while t1 sleeps and WaitSleepJoin is added.
-            if (command == 41 && t1.ThreadState == (ThreadState.Background | ThreadState.Suspended))
+            // for example while headsetThread sleeps and WaitSleepJoin is added.
+            if (command == 41 && headsetThread.ThreadState == (ThreadState.Background | ThreadState.Suspended))
             {
-                t1.Resume();
+                headsetThread.Resume();
                 return;
             }
-            if (command == 40 && t1.ThreadState == ThreadState.Background)
+            if (command == 40 && headsetThread.ThreadState == ThreadState.Background)
             {
-                t1.Suspend();
+                headsetThread.Suspend();
                 casqueIntPtr = IntPtr.Zero;
                 handIntPtr = new IntPtr[2];
             }
@@ -394,8 +394,9 @@ namespace SolteTra.LogicUnit
         }
 
         /// <summary>
-        /// true opens the first hand controller into slot 0 and starts or resumes t3; false
-        /// suspends t3 and zeroes both slots. The state checks are exact matches, as in WaitThread.
+        /// true opens the first hand controller into slot 0 and starts or resumes handThread;
+        /// false suspends handThread and zeroes both slots. The state checks are exact matches, as
+        /// in WaitThread.
         /// </summary>
         public static void SetHandImu(bool isHandRun)
         {
@@ -406,27 +407,27 @@ namespace SolteTra.LogicUnit
                     handIntPtr[0] = APIImport.hidOpen(0x2D28, 0x9920, null);
                 }
                 // A Thread object starts only once. After HandIMU returns (no handle or a failed
-                // read), t3 is stopped, so a new unstarted t3 takes its place.
-                if ((t3.ThreadState & ThreadState.Stopped) != 0)
+                // read), handThread is stopped, so a new unstarted handThread takes its place.
+                if ((handThread.ThreadState & ThreadState.Stopped) != 0)
                 {
-                    t3 = new System.Threading.Thread(new System.Threading.ThreadStart(HandIMU));
-                    t3.IsBackground = true;
+                    handThread = new System.Threading.Thread(new System.Threading.ThreadStart(HandIMU));
+                    handThread.IsBackground = true;
                 }
-                if (t3.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
+                if (handThread.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
                 {
-                    t3.Start();
+                    handThread.Start();
                 }
-                if (t3.ThreadState == (ThreadState.Background | ThreadState.Suspended))
+                if (handThread.ThreadState == (ThreadState.Background | ThreadState.Suspended))
                 {
-                    t3.Resume();
+                    handThread.Resume();
                     return;
                 }
             }
             else
             {
-                if (t3.ThreadState == ThreadState.Background)
+                if (handThread.ThreadState == ThreadState.Background)
                 {
-                    t3.Suspend();
+                    handThread.Suspend();
                 }
                 handIntPtr[0] = IntPtr.Zero;
                 handIntPtr[1] = IntPtr.Zero;

@@ -156,21 +156,21 @@ namespace SolteTra.Module
                 // ThreadState is compared to exact flag sets. The thread is started only if it was
                 // never started and resumed only if it is suspended; any other state leaves it as
                 // is.
-                if (SetBoardInfo.t1.ThreadState == (System.Threading.ThreadState.Background | System.Threading.ThreadState.Unstarted))
+                if (SetBoardInfo.headsetThread.ThreadState == (System.Threading.ThreadState.Background | System.Threading.ThreadState.Unstarted))
                 {
-                    SetBoardInfo.t1.Start();
+                    SetBoardInfo.headsetThread.Start();
                 }
-                if (SetBoardInfo.t1.ThreadState == (System.Threading.ThreadState.Background | System.Threading.ThreadState.Suspended))
+                if (SetBoardInfo.headsetThread.ThreadState == (System.Threading.ThreadState.Background | System.Threading.ThreadState.Suspended))
                 {
-                    SetBoardInfo.t1.Resume();
+                    SetBoardInfo.headsetThread.Resume();
                 }
             }
             else
             {
                 // Only the exact Background state is suspended. The handle is cleared in every
                 // case.
-                if (SetBoardInfo.t1.ThreadState == System.Threading.ThreadState.Background)
-                    SetBoardInfo.t1.Suspend();
+                if (SetBoardInfo.headsetThread.ThreadState == System.Threading.ThreadState.Background)
+                    SetBoardInfo.headsetThread.Suspend();
                 SetBoardInfo.casqueIntPtr = IntPtr.Zero;
             }
         }

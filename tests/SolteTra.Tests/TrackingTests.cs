@@ -8,25 +8,25 @@ using Xunit;
 namespace SolteTra.Tests
 {
     /// <summary>
-    /// The read threads: t1 for the headset, t3 for a hand controller.
+    /// The read threads: headsetThread for the headset, handThread for a hand controller.
     /// </summary>
     public class TrackingTests
     {
         /// <summary>
-        /// As chkCmouse_Checked: start or resume t1, then open the headset for it. The pause lets
-        /// a resumed t1 end a read left from an earlier test.
+        /// As chkCmouse_Checked: start or resume headsetThread, then open the headset for it. The
+        /// pause lets a resumed headsetThread end a read left from an earlier test.
         /// </summary>
         static void StartHeadTracking()
         {
-            if (SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
-                SetBoardInfo.t1.Start();
+            if (SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.Unstarted))
+                SetBoardInfo.headsetThread.Start();
             SetBoardInfo.WaitThread(41);
             Thread.Sleep(100);
             SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
         }
 
         /// <summary>
-        /// Sends a headset orientation and waits until t1 has taken it.
+        /// Sends a headset orientation and waits until headsetThread has taken it.
         /// </summary>
         static void Turn(Rig.Device device, double yaw, double pitch)
         {
@@ -102,13 +102,14 @@ namespace SolteTra.Tests
                 Turn(headset, 0.1, 0);
                 SetBoardInfo.WaitThread(40);
                 Assert.Equal(IntPtr.Zero, SetBoardInfo.casqueIntPtr);
-                // t1 is in a read; it stops at the next report, which a headset sends all the time.
+                // headsetThread is in a read; it stops at the next report, which a headset sends all
+                // the time.
                 headset.Orientation(0.2, 0);
-                Assert.True(Rig.WaitFor(() => SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.Suspended)));
+                Assert.True(Rig.WaitFor(() => SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.Suspended)));
                 Assert.Equal(0.1, SetBoardInfo.eular.yaw, 4);
 
                 SetBoardInfo.WaitThread(41);
-                Assert.True(Rig.WaitFor(() => SetBoardInfo.eular.yaw > 0.15 && SetBoardInfo.t1.ThreadState == (ThreadState.Background | ThreadState.WaitSleepJoin)));
+                Assert.True(Rig.WaitFor(() => SetBoardInfo.eular.yaw > 0.15 && SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.WaitSleepJoin)));
                 SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
                 Turn(headset, 0.3, 0);
                 SetBoardInfo.WaitThread(40);
@@ -121,7 +122,7 @@ namespace SolteTra.Tests
             // With no hand controller the read thread ends at once; a later start still runs.
             Rig.Start();
             SetBoardInfo.SetHandImu(true);
-            Assert.True(Rig.WaitFor(() => !SetBoardInfo.t3.IsAlive));
+            Assert.True(Rig.WaitFor(() => !SetBoardInfo.handThread.IsAlive));
             using (Rig.Device hand = new Rig.Device(Rig.Hand, "HC-0001", "H1.0.2"))
             {
                 SetBoardInfo.mouseSensitive = 500;
