@@ -441,8 +441,8 @@ namespace SolteTra.LogicUnit
         /// </summary>
         private static void HandIMU()
         {
-            BitArray ba;
-            BitArray ba1 = new BitArray(8);
+            BitArray buttons;
+            BitArray lastButtons = new BitArray(8);
             int nLength = 1;
 
             if (handIntPtr[0] == IntPtr.Zero)
@@ -473,48 +473,48 @@ namespace SolteTra.LogicUnit
                     // gives one down and one up. 0x100 and 0x101 are WM_KEYDOWN and WM_KEYUP
                     // posted to the foreground window. Bits 0 to 3 map to virtual keys 68, 65, 83
                     // and 87 (D, A, S, W).
-                    ba = new BitArray(new byte[] { mMultiSrcData[24] });
+                    buttons = new BitArray(new byte[] { mMultiSrcData[24] });
                     //bit0
-                    if (ba1[0] != ba[0])
+                    if (lastButtons[0] != buttons[0])
                     {
-                        if (ba[0])
+                        if (buttons[0])
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x100, 68, 0);
                         else
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x101, 68, 0);
 
                     }
                     //bit1
-                    if (ba1[1] != ba[1])
+                    if (lastButtons[1] != buttons[1])
                     {
-                        if (ba[1])
+                        if (buttons[1])
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x100, 65, 0);
                         else
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x101, 65, 0);
                     }
                     //bit2
-                    if (ba1[2] != ba[2])
+                    if (lastButtons[2] != buttons[2])
                     {
-                        if (ba[2])
+                        if (buttons[2])
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x100, 83, 0);
                         else
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x101, 83, 0);
                     }
 
                     //bit3
-                    if (ba1[3] != ba[3])
+                    if (lastButtons[3] != buttons[3])
                     {
-                        if (ba[3])
+                        if (buttons[3])
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x100, 87, 0);
                         else
                             APIImport.PostMessage(APIImport.GetForegroundWindow(), 0x101, 87, 0);
                     }
 
                     //bit4
-                    if (ba1[4] != ba[4])
+                    if (lastButtons[4] != buttons[4])
                     {
                         // Bit 4 drives the left mouse button: 0x0002 is MOUSEEVENTF_LEFTDOWN,
                         // 0x0004 MOUSEEVENTF_LEFTUP.
-                        if (ba[4])
+                        if (buttons[4])
                         {
                             Console.WriteLine("ML DOWN");
                             APIImport.mouse_event(0x0002, 0, 0, 0, 0);
@@ -525,9 +525,9 @@ namespace SolteTra.LogicUnit
                             APIImport.mouse_event(0x0004, 0, 0, 0, 0);
                         }
                     }
-                    // ba1 starts all false, so buttons already down in the first report produce
-                    // down events.
-                    ba1 = ba;
+                    // lastButtons starts all false, so buttons already down in the first report
+                    // produce down events.
+                    lastButtons = buttons;
 
                     if (mMultiSrcData[25] != 0)
                     {
@@ -729,14 +729,14 @@ namespace SolteTra.LogicUnit
             {
                 // The version text is bytes 8 to 31, ending at the first zero byte, so at most 24
                 // characters.
-                byte[] ak1 = new byte[24];
+                byte[] versionBytes = new byte[24];
                 //APP_VERSION
                 for (int i = 0; i < 24; i++)
                 {
                     if (byteDev[8 + i] == 0) break;
-                    ak1[i] = byteDev[8 + i];
+                    versionBytes[i] = byteDev[8 + i];
                 }
-                devInfo.APP_Version = System.Text.Encoding.Default.GetString(ak1).Replace("\0", "");
+                devInfo.APP_Version = System.Text.Encoding.Default.GetString(versionBytes).Replace("\0", "");
             }
         }
 
@@ -752,7 +752,7 @@ namespace SolteTra.LogicUnit
             string tmpPSN = string.Empty;
             int ret = 0;
             int s = 0, j = 0;
-            byte cc = 0;
+            byte address = 0;
             byte[] tmpBuffer;
             byte[] tmpData = new byte[64];
 
@@ -766,14 +766,14 @@ namespace SolteTra.LogicUnit
                 j = APIImport.hidReadTimeout(casqueIntPtr, tmpData, tmpData.Length, 1);
             }
             s = 0;
-            while (cc < 48)
+            while (address < 48)
             {
                 tmpBuffer = new byte[24];
 
                 for (s = 0; s < 6; s++)
                 {
                     j = 0;
-                    SetStatusFunc.setHMDSN(casqueIntPtr, 0x92, 1, cc);
+                    SetStatusFunc.setHMDSN(casqueIntPtr, 0x92, 1, address);
                     Thread.Sleep(10);
 
                     while (j < 6)
@@ -806,7 +806,7 @@ namespace SolteTra.LogicUnit
                     sb.Append(tmpPSN);
                 }
 
-                cc += 24;
+                address += 24;
             }
 
             string psnstr = sb.Replace("\0", "").ToString();
