@@ -310,7 +310,6 @@ namespace SolteTra.LogicUnit
                     byte[] readIAPbuffer = new byte[32];
                     // One 2 ms read discards a single pending report before CMD_OPEN_IAP.
                     APIImport.hidReadTimeout(handIntPtr[0], readIAPbuffer, readIAPbuffer.Length, 2);
-                    string readFailData = Encoding.UTF8.GetString(readIAPbuffer);
                     SetStatusFunc.setHandstate(handIntPtr[0], 0x88, 0, 0);//CMD_OPEN_IAP
 
                     int data_size = 0;
@@ -364,7 +363,7 @@ namespace SolteTra.LogicUnit
                 SetStatusFunc.setHandstate(hand, 0x91, 1, 14);
                 Thread.Sleep(500);
                 serialNumber = SetStatusFunc.ReadBoardData(hand, 0x91, 14);
-                serialNumber = serialNumber.Replace("\0", "").ToString();
+                serialNumber = serialNumber.Replace("\0", "");
                 if (!string.IsNullOrWhiteSpace(serialNumber))
                     break;
             }
@@ -458,10 +457,10 @@ namespace SolteTra.LogicUnit
 
                 if (mMultiSrcData[1] == 2)
                 {
-                    imuData.Quaternion_w = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 6), 5);
-                    imuData.Quaternion_x = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 10), 5);
-                    imuData.Quaternion_y = Math.Round((double)System.BitConverter.ToSingle(mMultiSrcData, 14), 5);
-                    imuData.Quaternion_z = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 18), 5);
+                    imuData.Quaternion_w = Math.Round(BitConverter.ToSingle(mMultiSrcData, 6), 5);
+                    imuData.Quaternion_x = Math.Round(BitConverter.ToSingle(mMultiSrcData, 10), 5);
+                    imuData.Quaternion_y = Math.Round(System.BitConverter.ToSingle(mMultiSrcData, 14), 5);
+                    imuData.Quaternion_z = Math.Round(BitConverter.ToSingle(mMultiSrcData, 18), 5);
 
                     tmpEularHand = new List<double>();
                     // Atan of a ratio, not Atan2, so each angle lies within ±π/2. Index 0 uses the
@@ -529,11 +528,6 @@ namespace SolteTra.LogicUnit
                     // produce down events.
                     lastButtons = buttons;
 
-                    if (mMultiSrcData[25] != 0)
-                    {
-                        BitArray ba2 = new BitArray(new byte[] { mMultiSrcData[25] });
-                    }
-
                     // Movement is skipped once index 0 reaches 1.4 rad (about 80°), near the ±π/2
                     // limit. The angles are still stored, so the next delta starts from here.
                     if (Math.Abs(tmpEularHand[0]) < 1.4)
@@ -579,10 +573,10 @@ namespace SolteTra.LogicUnit
                     // 8, 12 and 16, plus calibration status in bytes 20 to 23.
                     if (mMultiSrcData[0] == 2)
                     {
-                        imuData.Quaternion_w = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 4), 5);
-                        imuData.Quaternion_x = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 8), 5);
-                        imuData.Quaternion_y = Math.Round((double)System.BitConverter.ToSingle(mMultiSrcData, 12), 5);
-                        imuData.Quaternion_z = Math.Round((double)BitConverter.ToSingle(mMultiSrcData, 16), 5);
+                        imuData.Quaternion_w = Math.Round(BitConverter.ToSingle(mMultiSrcData, 4), 5);
+                        imuData.Quaternion_x = Math.Round(BitConverter.ToSingle(mMultiSrcData, 8), 5);
+                        imuData.Quaternion_y = Math.Round(System.BitConverter.ToSingle(mMultiSrcData, 12), 5);
+                        imuData.Quaternion_z = Math.Round(BitConverter.ToSingle(mMultiSrcData, 16), 5);
 
                         if (devIsCalibration)
                         {
@@ -986,11 +980,9 @@ namespace SolteTra.LogicUnit
             // Needs an open casqueIntPtr. readLength must be at most 24, because the reply payload
             // starts at data[4] of a 28-byte array. Returns the device status from data[1].
             int ret = 0;
-            byte[] data2 = new byte[28];
-            byte[] data1 = new byte[28];
-            mReadCmdData.data = data1;
+            mReadCmdData.data = new byte[28];
             WriteCmdData wcmd;
-            wcmd.data = data2;
+            wcmd.data = new byte[28];
             wcmd.writeCmdID = 0x81;//129
             wcmd.getDataCmdID = 0x92;//146
             wcmd.reserveByte1 = 0;
@@ -1037,11 +1029,9 @@ namespace SolteTra.LogicUnit
             SetStatusFunc.setHMDState(casqueIntPtr, 0x89, 0);
 
             int ret = 0, trycount;
-            byte[] data2 = new byte[28];
-            byte[] data1 = new byte[28];
-            mReadCmdData.data = data1;
+            mReadCmdData.data = new byte[28];
             WriteCmdData wcmd;
-            wcmd.data = data2;
+            wcmd.data = new byte[28];
             wcmd.writeCmdID = 0x81;
             wcmd.getDataCmdID = 0x8c;
             wcmd.reserveByte1 = 0;
@@ -1093,7 +1083,6 @@ namespace SolteTra.LogicUnit
             FileStream fsRead = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fsRead);
 
-            long dfuLength = fsRead.Length;
             string tmpStr = "";
 
             wcmd.writeCmdID = 0x81;
@@ -1107,8 +1096,6 @@ namespace SolteTra.LogicUnit
                 if (trycount < 20) {
                     tmpStr = sr.ReadLine();
                 }
-
-                long dfuPos = fsRead.Position;
 
                 byte temp, ch;
                 byte[] data = System.Text.Encoding.ASCII.GetBytes(tmpStr);

@@ -251,7 +251,7 @@ namespace SolteTra.Module
             }
             catch (Exception ex)
             {
-                MivetorMessageBox.Show("信息提示", ex.Message.ToString());
+                MivetorMessageBox.Show("信息提示", ex.Message);
             }
         }
 

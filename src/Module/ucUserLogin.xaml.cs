@@ -108,7 +108,7 @@ namespace SolteTra.Module
 					MivetorMessageBox.Show("信息提示", "请填写昵称");
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				MivetorMessageBox.Show("信息提示", "登陆失败");
 			}
