@@ -16,7 +16,7 @@ namespace SolteTra.Tests
     {
         static IntPtr OpenHeadset()
         {
-            return SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
+            return SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, Rig.Headset, null);
         }
 
         [Fact]

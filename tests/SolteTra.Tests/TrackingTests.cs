@@ -22,7 +22,7 @@ namespace SolteTra.Tests
                 SetBoardInfo.headsetThread.Start();
             SetBoardInfo.WaitThread(41);
             Thread.Sleep(100);
-            SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
+            SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, Rig.Headset, null);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace SolteTra.Tests
 
                 SetBoardInfo.WaitThread(41);
                 Assert.True(Rig.WaitFor(() => SetBoardInfo.eular.yaw > 0.15 && SetBoardInfo.headsetThread.ThreadState == (ThreadState.Background | ThreadState.WaitSleepJoin)));
-                SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, 0x8820, null);
+                SetBoardInfo.casqueIntPtr = APIImport.hidOpen(0x2D28, Rig.Headset, null);
                 Turn(headset, 0.3, 0);
                 SetBoardInfo.WaitThread(40);
             }
